@@ -1,0 +1,11 @@
+namespace Common {
+    /// <summary>
+    /// Shared state handed to plug-ins in Load.
+    /// </summary>
+    public class ImageProcessApp {
+        public Document CurrentDoc;
+        public View ImageView;
+
+        public string FileName = "";
+    }
+}
