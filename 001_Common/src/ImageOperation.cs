@@ -55,13 +55,12 @@ namespace Common {
                 if (minus_y < 0) minus_y = 0;
                 if (plus_y >= bitmap.Height) plus_y = bitmap.Height - 1;
 
-                // Pointer arithmetic casts Scan0 to int, which assumes addresses fit in 32 bits.
-                int* row_minus_y = (int*) ((int) bitmap_data.Scan0 + bitmap_data.Stride * minus_y);
-                int* row_plus_y = (int*) ((int) bitmap_data.Scan0 + bitmap_data.Stride * plus_y);
+                int* row_minus_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * minus_y);
+                int* row_plus_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * plus_y);
 
-                int* row_y = (int*) ((int) bitmap_data.Scan0 + bitmap_data.Stride * y);
+                int* row_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * y);
 
-                int* dst_row_y = (int*) ((int) dst_data.Scan0 + dst_data.Stride * y);
+                int* dst_row_y = (int*)((byte*)dst_data.Scan0 + dst_data.Stride * y);
 
                 for (int x = 0; x < bitmap.Width; x++) {
                     int minus_x = x - 1;
@@ -131,8 +130,8 @@ namespace Common {
             );
 
             for (int y = 0; y < bitmap.Height; y++) {
-                int* row_y = (int*)((int)bitmap_data.Scan0 + bitmap_data.Stride * y);
-                int* dst_row_y = (int*)((int)dst_data.Scan0 + dst_data.Stride * y);
+                int* row_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * y);
+                int* dst_row_y = (int*)((byte*)dst_data.Scan0 + dst_data.Stride * y);
 
                 for (int x = 0; x < bitmap.Width; x++) {
                     float r = getR (row_y [x]);
@@ -180,9 +179,9 @@ namespace Common {
             for (int y = 0; y < b1.Height; y++) {
                 // The destination stride is used for all three rows; this relies on equal sizes
                 // and the same format giving the same stride.
-                int* r1 = (int*)((int)p1.Scan0 + pd.Stride * y);
-                int* r2 = (int*)((int)p2.Scan0 + pd.Stride * y);
-                int* rd = (int*)((int)pd.Scan0 + pd.Stride * y);
+                int* r1 = (int*)((byte*)p1.Scan0 + pd.Stride * y);
+                int* r2 = (int*)((byte*)p2.Scan0 + pd.Stride * y);
+                int* rd = (int*)((byte*)pd.Scan0 + pd.Stride * y);
 
                 for (int x = 0; x < b1.Width; x++) {
                     Color c1 = Color.FromArgb(r1[x]);

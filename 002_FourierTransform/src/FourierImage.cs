@@ -31,9 +31,8 @@ namespace FourierTransform
             List<Complex> bufferValuesB = new List<Complex>(img.Width * img.Height);
             for (int y = 0; y < result.Height; ++y)
             {
-                // Stride is used instead of Width * 4 because rows can be padded. The pointer is
-                // cast through int, so this assumes a 32-bit process.
-                int* row = (int*)((int)bufferBitmapData.Scan0 + (bufferBitmapData.Stride) * y);
+                // Stride is used instead of Width * 4 because rows can be padded.
+                int* row = (int*)((byte*)bufferBitmapData.Scan0 + (bufferBitmapData.Stride) * y);
                 for (int x = 0; x < result.Width; ++x)
                 {
                     if (log)
@@ -76,7 +75,7 @@ namespace FourierTransform
 
             for (int y = 0; y < Height; ++y)
             {
-                int* row = (int*)((int)resultData.Scan0 + resultData.Stride * y);
+                int* row = (int*)((byte*)resultData.Scan0 + resultData.Stride * y);
 
                 // Shifts the rows by half the height so the zero frequency lands in the middle of
                 // the picture. With Height 8, y = 0 reads row 4 and y = 4 reads row 0.
@@ -133,14 +132,12 @@ namespace FourierTransform
             BitmapData resultBitmapData = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             for (int y = 0; y < Height; ++y)
             {
-                int* row = (int*)((int)resultBitmapData.Scan0 + resultBitmapData.Stride * y);
+                int* row = (int*)((byte*)resultBitmapData.Scan0 + resultBitmapData.Stride * y);
                 for (int x = 0; x < Width; ++x)
                 {
                     if (exp)
                     {
-                        // The exp path masks to 0..255 before Exp, so any input from 6 upward
-                        // gives more than 255, which Color.FromArgb does not accept.
-                        row[x] = Color.FromArgb((int)Math.Exp((int)(valuesR[y * Width + x].RealPart * 0xFF) & 0xFF), (int)Math.Exp((int)(valuesG[y * Width + x].RealPart * 0xFF) & 0xFF), (int)Math.Exp((int)(valuesB[y * Width + x].RealPart * 0xFF) & 0xFF)).ToArgb();
+                        row[x] = Color.FromArgb((int)(Math.Exp(valuesR[y * Width + x].RealPart) * 0xFF) & 0xFF, (int)(Math.Exp(valuesG[y * Width + x].RealPart) * 0xFF) & 0xFF, (int)(Math.Exp(valuesB[y * Width + x].RealPart) * 0xFF) & 0xFF).ToArgb();
                     }
                     else
                     {

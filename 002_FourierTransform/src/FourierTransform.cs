@@ -158,8 +158,6 @@ namespace FourierTransform
 
                 if (shouldCancel != null && shouldCancel())
                     return false;
-                // Columns are numbered 0..width-1 here, but the row pass below adds height rather
-                // than width, so the numbers only line up when the picture is square.
                 progChange?.Invoke(x, width + height);
             }
 
@@ -181,7 +179,7 @@ namespace FourierTransform
 
                 if (shouldCancel != null && shouldCancel())
                     return false;
-                progChange?.Invoke(y + height, width + height);
+                progChange?.Invoke(y + width, width + height);
             }
             return true;
         }
