@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Common;
+using View = Common.View;
 
 namespace ImageProcessPlugins
 {
@@ -81,7 +82,7 @@ namespace ImageProcessPlugins
             this.view.Name = "view";
             this.view.Size = new Size(659, 434);
             this.view.TabIndex = 0;
-            this.view.ViewMode = ViewMode.Zoom;
+            this.view.ViewMode = ViewMode.CustomZoomFactor;
             this.view.ZoomFactor = 20;
             this.view.ImageMouseMove += new View.ImageMouseEvent(this.view_ImageMouseMove);
             this.view.ImageMouseDown += new View.ImageMouseEvent(this.view_ImageMouseDown);
@@ -229,7 +230,7 @@ namespace ImageProcessPlugins
 
         /// <summary>
         /// Call this before the dialog gets mouse or text events: ClampImageRectangle reads
-        /// bitmap's size. FitToWindow overrides the Zoom mode set in InitializeComponent.
+        /// bitmap's size. BestFit overrides the CustomZoomFactor mode set in InitializeComponent.
         /// </summary>
         public void SetBitmap(Bitmap bmp)
         {
@@ -237,7 +238,7 @@ namespace ImageProcessPlugins
             Document doc = new Document();
             doc.SetBitmap(bmp);
             view.SetDocument(doc);
-            view.ViewMode = ViewMode.FitToWindow;
+            view.ViewMode = ViewMode.BestFit;
         }
 
         /// <summary>

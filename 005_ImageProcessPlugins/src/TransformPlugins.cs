@@ -83,6 +83,8 @@ namespace ImageProcessPlugins
                     app.ImageView.Refresh();
                 }
             }
+            // Mono crashes when it finalizes a form that still owns its closed message boxes.
+            form.Dispose();
         }
         private void Resize(Document doc)
         {
@@ -99,8 +101,9 @@ namespace ImageProcessPlugins
                 cut.DrawImage(doc.GetBitmap(), 0, 0, form.NewWidth, form.NewHeight);
                 doc.SetBitmap(bmp);
 
-                app.ImageView.ViewMode = ViewMode.ActualSize;
+                app.ImageView.ViewMode = ViewMode.OriginalSize;
             }
+            form.Dispose();
         }
 
         //we store the ImageProcessApp object when plugin is load, since we need
@@ -156,7 +159,7 @@ namespace ImageProcessPlugins
             g.DrawImage(oldbmp, 0, 0);
             doc.SetBitmap(newbmp);
             // The dimensions changed, so the view is refitted.
-            app.ImageView.ViewMode = ViewMode.FitToWindow;
+            app.ImageView.ViewMode = ViewMode.BestFit;
         }
 
         private void Rotate90DegreeCounter(Document doc)
@@ -169,7 +172,7 @@ namespace ImageProcessPlugins
             g.Transform = new Matrix(0, -1, 1, 0, 0, oldbmp.Width);
             g.DrawImage(oldbmp, 0, 0);
             doc.SetBitmap(newbmp);
-            app.ImageView.ViewMode = ViewMode.FitToWindow;
+            app.ImageView.ViewMode = ViewMode.BestFit;
         }
 
         private void RotateArbitary(Document doc)
@@ -193,11 +196,7 @@ namespace ImageProcessPlugins
 
         private void Scissor(Document doc)
         {
-            using (ScissorForm form = new ScissorForm())
-            {
-                form.SetCurrentDoc(doc);
-                form.ShowDialog();
-            }
+            HY_Scissor(doc);
         }
 
     }
