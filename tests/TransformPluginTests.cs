@@ -71,17 +71,24 @@ namespace ImageProcesser.Tests
         }
 
         /// <summary>
-        /// A 4 x 3 white picture with its top-left pixel red, in a document joined to an app as the
-        /// main window joins them.
+        /// A 4 x 3 white picture with its top-left pixel red.
         /// </summary>
-        public static TransformPlugins LoadPlugin(out Document doc, out ImageProcessApp app)
+        public static Bitmap MarkedPicture()
         {
             Bitmap bmp = new Bitmap(4, 3);
             using (Graphics g = Graphics.FromImage(bmp))
                 g.Clear(Color.White);
             bmp.SetPixel(0, 0, Color.Red);
+            return bmp;
+        }
+
+        /// <summary>
+        /// The marked picture in a document joined to an app as the main window joins them.
+        /// </summary>
+        public static TransformPlugins LoadPlugin(out Document doc, out ImageProcessApp app)
+        {
             doc = new Document();
-            doc.SetBitmapPreview(bmp);
+            doc.SetBitmapPreview(MarkedPicture());
             doc.SetMaxUndoCount(10);
             app = new ImageProcessApp { CurrentDoc = doc, ImageView = new View(doc) };
             TransformPlugins plugin = new TransformPlugins();

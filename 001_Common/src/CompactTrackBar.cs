@@ -13,7 +13,7 @@ namespace Common
         /// <summary>
         /// Always false, so no focus rectangle is drawn.
         /// </summary>
-        protected internal virtual bool ShowFocusCue
+        protected override bool ShowFocusCues
         {
             get
             {

@@ -27,7 +27,7 @@ namespace Common {
             bitmap.Dispose();
         }
 
-        private void Save(string fileName) {
+        public void Save(string fileName) {
             bitmap.Save(fileName);
         }
 

@@ -55,12 +55,12 @@ namespace Common {
                 if (minus_y < 0) minus_y = 0;
                 if (plus_y >= bitmap.Height) plus_y = bitmap.Height - 1;
 
-                int* row_minus_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * minus_y);
-                int* row_plus_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * plus_y);
+                int* row_minus_y = (int*) ((byte*) bitmap_data.Scan0 + bitmap_data.Stride * minus_y);
+                int* row_plus_y = (int*) ((byte*) bitmap_data.Scan0 + bitmap_data.Stride * plus_y);
 
-                int* row_y = (int*)((byte*)bitmap_data.Scan0 + bitmap_data.Stride * y);
+                int* row_y = (int*) ((byte*) bitmap_data.Scan0 + bitmap_data.Stride * y);
 
-                int* dst_row_y = (int*)((byte*)dst_data.Scan0 + dst_data.Stride * y);
+                int* dst_row_y = (int*) ((byte*) dst_data.Scan0 + dst_data.Stride * y);
 
                 for (int x = 0; x < bitmap.Width; x++) {
                     int minus_x = x - 1;

@@ -28,7 +28,7 @@ namespace ImageProcesser
             app = new ImageProcessApp();
             // Only files ending in .dll are tried; GetFiles throws if the Plugins folder is
             // absent.
-            foreach(string f in Directory.GetFiles(Directory.GetParent(System.Windows.Forms.Application.ExecutablePath)+@".\Plugins"))
+            foreach(string f in Directory.GetFiles(Path.Combine(Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName, "Plugins")))
             {
                 if (f.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
                 {

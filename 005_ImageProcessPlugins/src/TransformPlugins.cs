@@ -83,8 +83,6 @@ namespace ImageProcessPlugins
                     app.ImageView.Refresh();
                 }
             }
-            // Mono crashes when it finalizes a form that still owns its closed message boxes.
-            form.Dispose();
         }
         private void Resize(Document doc)
         {
@@ -103,7 +101,6 @@ namespace ImageProcessPlugins
 
                 app.ImageView.ViewMode = ViewMode.OriginalSize;
             }
-            form.Dispose();
         }
 
         //we store the ImageProcessApp object when plugin is load, since we need
