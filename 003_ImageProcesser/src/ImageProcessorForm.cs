@@ -248,8 +248,13 @@ namespace ImageProcesser
             app.CurrentDoc = doc;
             app.FileName = fileName;
             view.SetDocument(doc);
-            this.Text = fileName == "" ? "ImageProcesser" : System.IO.Path.GetFileName(fileName) + " - ImageProcesser";
+            UpdateTitle();
             UpdateUndoRedo();
+        }
+
+        private void UpdateTitle()
+        {
+            this.Text = app.FileName == "" ? "ImageProcesser" : System.IO.Path.GetFileName(app.FileName) + " - ImageProcesser";
         }
 
         private void UpdateUndoRedo()
@@ -298,7 +303,7 @@ namespace ImageProcesser
             {
                 app.CurrentDoc.Save(saveFileDialog.FileName);
                 app.FileName = saveFileDialog.FileName;
-                this.Text = System.IO.Path.GetFileName(app.FileName) + " - ImageProcesser";
+                UpdateTitle();
             }
         }
 
