@@ -17,6 +17,7 @@ namespace Common {
         public Document(string fileName) {
             Image image = Image.FromFile(fileName);
             bitmap = new Bitmap(image);
+            image.Dispose();
         }
 
         public Document() {
@@ -48,10 +49,12 @@ namespace Common {
                 // The oldest entry is dropped only when the count is already above the max, so the
                 // list can hold maxUndoCount + 1 bitmaps.
                 if (undoStack.Count > maxUndoCount) { // Clear an image if exceeds max 'Undo' count
+                    undoStack[0].Dispose();
                     undoStack.RemoveAt(0);
                 }
                 undoStack.Add(bitmap);
                 // Any new edit discards the redo history.
+                redoStack.ForEach(b => b.Dispose());
                 redoStack.Clear();
             }
 

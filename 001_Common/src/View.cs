@@ -197,6 +197,7 @@ namespace Common {
             if (ClientRectangle.Width > 0 && ClientRectangle.Height > 0) {
                 bitBuffer.Dispose();
                 bitBuffer = new Bitmap(ClientRectangle.Width, ClientRectangle.Height);
+                bitScreen.Dispose();
                 bitScreen = new Bitmap(ClientRectangle.Width, ClientRectangle.Height);
 
                 // Only BestFit recomputes the factor on resize; the other modes keep the zoom and
@@ -220,10 +221,12 @@ namespace Common {
             OnDrawOverlay(g, new Rectangle(oriX, oriY, dispWidth, dispHeight));
 
             // Screen draw
-            CreateGraphics();
+            Graphics screen = CreateGraphics();
             // Drawing goes through a new Graphics for the control rather than e.Graphics, so the
             // whole client area is painted whatever clip region the paint event had.
-            CreateGraphics().DrawImageUnscaled(bitScreen, 0, 0);
+            screen.DrawImageUnscaled(bitScreen, 0, 0);
+            screen.Dispose();
+            g.Dispose();
         }
 
         /* --------------------- 'Screen' Drawing Event ------------------------- */
@@ -259,13 +262,15 @@ namespace Common {
 
             g.FillRectangle(SystemBrushes.MenuBar, ClientRectangle);
             g.DrawImage(doc.GetBitmap(), new Rectangle(oriX, oriY, dispWidth, dispHeight));
+            g.Dispose();
             Invalidate(new Rectangle(0, 0, 1, 1));
         }
 
         public void RefreshOverlay() {
             Invalidate(new Rectangle(0, 0, 1, 1));
             // Paints immediately, without waiting for the message loop.
-            ViewPaint(this, new PaintEventArgs(CreateGraphics(), ClientRectangle));
+            using (Graphics g = CreateGraphics())
+                ViewPaint(this, new PaintEventArgs(g, ClientRectangle));
         }
 
         /// <summary>
