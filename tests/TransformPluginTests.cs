@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Common;
 using ImageProcessPlugins;
@@ -191,6 +192,26 @@ namespace ImageProcesser.Tests
             Assert.Equal(new Size(2, 3), doc.GetBitmap().Size);
             Assert.Equal(Color.Blue.ToArgb(), doc.GetBitmap().GetPixel(0, 1).ToArgb());
             Assert.Equal(Color.White.ToArgb(), doc.GetBitmap().GetPixel(1, 0).ToArgb());
+
+            // Dragging up and left from the press point selects what lies between the two points.
+            WithDialog(() => plugin.ProcessCommand("Scissor", doc), form =>
+            {
+                View view = (View)form.Controls.Find("view", true)[0];
+                Mouse(view, "OnMouseDown", 2, 2);
+                Mouse(view, "OnMouseMove", 0, 1);
+                Mouse(view, "OnMouseUp", 0, 1);
+                Click(form, "okButton");
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            });
+            Assert.Equal(new Size(2, 1), doc.GetBitmap().Size);
+            Assert.Equal(Color.Blue.ToArgb(), doc.GetBitmap().GetPixel(0, 0).ToArgb());
+        }
+
+        private static void Mouse(View view, string handler, int x, int y)
+        {
+            Point p = view.ImageSpacePointToScreenSpacePoint(new Point(x, y));
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
         }
     }
 }

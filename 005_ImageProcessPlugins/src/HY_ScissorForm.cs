@@ -552,17 +552,21 @@ namespace ImageProcessPlugins
             nx = x;
             ny = y;
 
-            // Size is the absolute distance from the press point, never negative.
+            // Size is the absolute distance from the press point, never negative. The origin
+            // takes the smaller of the press point and the pointer on each axis, so the press point
+            // stays the anchor.
             imgRect.Height = Math.Abs(ny - oy);
             imgRect.Width = Math.Abs(nx - ox);
 
+            imgRect.X = ox;
+            imgRect.Y = oy;
             if (nx < ox)
             {
-                Swap(ref ox, ref nx);
+                imgRect.X = nx;
             }
             if (ny < oy)
             {
-                Swap(ref oy, ref ny);
+                imgRect.Y = ny;
             }
         }
 
@@ -620,7 +624,10 @@ namespace ImageProcessPlugins
             // with black at alpha 128 of 255.
             Region region = new Region(ClientRectangle);
             region.Xor(rect);
-            g.FillRegion(new SolidBrush(Color.FromArgb(128, 0, 0, 0)), region);//region填充
+            SolidBrush shade = new SolidBrush(Color.FromArgb(128, 0, 0, 0));
+            g.FillRegion(shade, region);//region填充
+            shade.Dispose();
+            region.Dispose();
             g.DrawRectangle(Pens.Red, rect);
             //绘制控制点
 

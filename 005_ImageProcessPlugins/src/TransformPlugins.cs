@@ -77,12 +77,14 @@ namespace ImageProcessPlugins
                     // 0).
                     cut.DrawImage(doc.GetBitmap(), new Rectangle(0, 0, rect.Width, rect.Height),
                         rect, GraphicsUnit.Pixel);
+                    cut.Dispose();
                     doc.SetBitmap(bmp);
                     // Assigns the current mode unchanged; only its setter runs again.
                     app.ImageView.ViewMode = app.ImageView.ViewMode;
                     app.ImageView.Refresh();
                 }
             }
+            form.Dispose();
         }
         private void Resize(Document doc)
         {
@@ -97,10 +99,12 @@ namespace ImageProcessPlugins
                 Graphics cut = Graphics.FromImage(bmp);
                 // Drawing into NewWidth × NewHeight scales the whole old image to the new size.
                 cut.DrawImage(doc.GetBitmap(), 0, 0, form.NewWidth, form.NewHeight);
+                cut.Dispose();
                 doc.SetBitmap(bmp);
 
                 app.ImageView.ViewMode = ViewMode.OriginalSize;
             }
+            form.Dispose();
         }
 
         //we store the ImageProcessApp object when plugin is load, since we need
@@ -128,6 +132,7 @@ namespace ImageProcessPlugins
                     new PointF(0, 0)});
             g.DrawImage(oldbmp, new Rectangle(0, 0, oldbmp.Width, oldbmp.Height), 0, 0, 
                 oldbmp.Width, oldbmp.Height, GraphicsUnit.Pixel);
+            g.Dispose();
             doc.SetBitmap(newbmp);
             app.ImageView.Refresh();
         }
@@ -139,7 +144,8 @@ namespace ImageProcessPlugins
             Graphics g = Graphics.FromImage(newbmp);
             // x becomes W − x. With W 100, column span 0–1 lands on 99–100.
             g.Transform = new Matrix(-1, 0, 0, 1, oldbmp.Width, 0);
-            g.DrawImage(oldbmp, 0, 0);
+            g.DrawImage(oldbmp, 0, 0, oldbmp.Width, oldbmp.Height);
+            g.Dispose();
             doc.SetBitmap(newbmp);
             app.ImageView.Refresh();
         }
@@ -153,7 +159,8 @@ namespace ImageProcessPlugins
             // (x, y) maps to (H − y, x). For W 4, H 3, corner (0, 0) goes to (3, 0), the new
             // top-right.
             g.Transform = new Matrix(0, 1, -1, 0, oldbmp.Height, 0);
-            g.DrawImage(oldbmp, 0, 0);
+            g.DrawImage(oldbmp, 0, 0, oldbmp.Width, oldbmp.Height);
+            g.Dispose();
             doc.SetBitmap(newbmp);
             // The dimensions changed, so the view is refitted.
             app.ImageView.ViewMode = ViewMode.BestFit;
@@ -167,7 +174,8 @@ namespace ImageProcessPlugins
             // (x, y) maps to (y, W − x). Corner (0, 0) goes to (0, 4), the bottom-left of the 3 ×
             // 4 result.
             g.Transform = new Matrix(0, -1, 1, 0, 0, oldbmp.Width);
-            g.DrawImage(oldbmp, 0, 0);
+            g.DrawImage(oldbmp, 0, 0, oldbmp.Width, oldbmp.Height);
+            g.Dispose();
             doc.SetBitmap(newbmp);
             app.ImageView.ViewMode = ViewMode.BestFit;
         }
