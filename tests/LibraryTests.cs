@@ -44,7 +44,8 @@ namespace ImageProcesser.Tests
         [Fact]
         public void FourierImageLogThenExpGivesThePictureBack()
         {
-            Bitmap original = Picture(4, 3, (x, y) => Color.FromArgb(60 * x + 20, 70 * y + 30, 255 - 50 * x));
+            // Red is 0 in the first column, a level whose log must stay finite.
+            Bitmap original = Picture(4, 3, (x, y) => Color.FromArgb(60 * x, 70 * y + 30, 255 - 50 * x));
             FourierImage image = FourierImage.FromImage(original, true, null, (value, max) => { });
             AssertSamePicture(original, image.ToOriginalBitmap(true, null, null), 1);
         }

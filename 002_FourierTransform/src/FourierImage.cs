@@ -37,11 +37,11 @@ namespace FourierTransform
                 {
                     if (log)
                     {
-                        // A zero channel gives Log(0), which is negative infinity; that value goes
-                        // into the transform as it is.
-                        bufferValuesR.Add(Complex.FromReal((float)Math.Log(((row[x] & 0x00FF0000) >> 16) / 255.0f)));
-                        bufferValuesG.Add(Complex.FromReal((float)Math.Log(((row[x] & 0x0000FF00) >> 8) / 255.0f)));
-                        bufferValuesB.Add(Complex.FromReal((float)Math.Log((row[x] & 0x000000FF) / 255.0f)));
+                        // Each level is taken as (level + 1) / 256, so a zero channel still has a
+                        // finite log; exp of the result times 255 truncates back to the level.
+                        bufferValuesR.Add(Complex.FromReal((float)Math.Log((((row[x] & 0x00FF0000) >> 16) + 1) / 256.0f)));
+                        bufferValuesG.Add(Complex.FromReal((float)Math.Log((((row[x] & 0x0000FF00) >> 8) + 1) / 256.0f)));
+                        bufferValuesB.Add(Complex.FromReal((float)Math.Log(((row[x] & 0x000000FF) + 1) / 256.0f)));
                     }
                     else
                     {
@@ -53,6 +53,7 @@ namespace FourierTransform
                 }
             }
             bufferBitmap.UnlockBits(bufferBitmapData);
+            bufferBitmap.Dispose();
 
             // Each channel reports against three times its own max and is offset by one or two
             // maxes, so progress runs once from 0 to 3 * max across all three. The bool results
@@ -137,14 +138,13 @@ namespace FourierTransform
                 {
                     if (exp)
                     {
-                        row[x] = Color.FromArgb((int)(Math.Exp(valuesR[y * Width + x].RealPart) * 0xFF) & 0xFF, (int)(Math.Exp(valuesG[y * Width + x].RealPart) * 0xFF) & 0xFF, (int)(Math.Exp(valuesB[y * Width + x].RealPart) * 0xFF) & 0xFF).ToArgb();
+                        row[x] = Color.FromArgb((int)Math.Min(Math.Exp(valuesR[y * Width + x].RealPart) * 0xFF, 0xFF), (int)Math.Min(Math.Exp(valuesG[y * Width + x].RealPart) * 0xFF, 0xFF), (int)Math.Min(Math.Exp(valuesB[y * Width + x].RealPart) * 0xFF, 0xFF)).ToArgb();
                     }
                     else
                     {
-                        // Only the real part is used. Values scale back by 255 and are masked to
-                        // the low byte, so 1.0 gives 255 but 1.1 wraps to 24 and -0.1 wraps to
-                        // 231.
-                        row[x] = Color.FromArgb((int)(valuesR[y * Width + x].RealPart * 0xFF) & 0xFF, (int)(valuesG[y * Width + x].RealPart * 0xFF) & 0xFF, (int)(valuesB[y * Width + x].RealPart * 0xFF) & 0xFF).ToArgb();
+                        // Only the real part is used. Values scale back by 255 and are clamped to
+                        // 0..255, so 1.0 and 1.1 give 255 and -0.1 gives 0.
+                        row[x] = Color.FromArgb((int)Math.Min(Math.Max(valuesR[y * Width + x].RealPart * 0xFF, 0), 0xFF), (int)Math.Min(Math.Max(valuesG[y * Width + x].RealPart * 0xFF, 0), 0xFF), (int)Math.Min(Math.Max(valuesB[y * Width + x].RealPart * 0xFF, 0), 0xFF)).ToArgb();
                     }
                 }
             }
