@@ -61,6 +61,7 @@ namespace ImageSpaceFiltersPlugin
         {
             Bitmap ret = new Bitmap(width, height);
             Graphics g = Graphics.FromImage(ret);
+            SolidBrush brush = new SolidBrush(c);
             for(int i = 0; i < 256; i++)
             {
                 // Each of the 256 levels gets an equal slice of the width; bars are drawn upward
@@ -70,8 +71,10 @@ namespace ImageSpaceFiltersPlugin
                 // With max at 0 (nothing registered) this divides by zero and every bar height
                 // comes out NaN.
                 float h = (float)data[i] / max * height;
-                g.FillRectangle(new SolidBrush(c), new RectangleF(r1, height - h, r2 - r1, h));
+                g.FillRectangle(brush, new RectangleF(r1, height - h, r2 - r1, h));
             }
+            brush.Dispose();
+            g.Dispose();
             return ret;
         }
 
