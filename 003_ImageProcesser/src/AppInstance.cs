@@ -40,7 +40,8 @@ namespace ImageProcesser
                         {
                             // Matches the interface by full name string, so a type qualifies even
                             // if its IProcessorPlugin comes from a different assembly load.
-                            if (t.FindInterfaces((t1, obj) =>
+                            // Abstract types and interfaces cannot be made, so they are passed over.
+                            if (!t.IsAbstract && t.FindInterfaces((t1, obj) =>
                             t1.FullName == obj.ToString(),
                             "Common.IProcessorPlugin").Count()!=0)
                             {
