@@ -570,16 +570,6 @@ namespace ImageProcessPlugins
             }
         }
 
-        /// <summary>
-        /// The parameters shadow the fields of the same names; it swaps whatever is passed.
-        /// </summary>
-        private void Swap(ref int ox, ref int nx)
-        {
-            int temp = ox;
-            ox = nx;
-            nx = temp;
-        }
-
         private void view_ImageMouseUp(int x, int y)
         {
             // Every release ends in CreatedRectangle, finishing a create, move or resize.
