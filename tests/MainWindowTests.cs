@@ -69,7 +69,7 @@ namespace ImageProcesser.Tests
             // The built program, beside its Plugins folder, run under Mono on this test's display.
             DirectoryInfo testBin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             string exe = Path.GetFullPath(Path.Combine(testBin.FullName, "..", "..", "..", "..",
-                "003_ImageProcesser", "bin", testBin.Parent.Name, "net48", "ImageProcesser.exe"));
+                "ImageProcesser", "bin", testBin.Parent.Name, "net48", "ImageProcesser.exe"));
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(exe), "Plugins", "ImageProcessPlugins.dll")));
             string path = SavePicture();
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + path + "\"")
