@@ -20,9 +20,9 @@ namespace ImageProcessPlugins
             registry.RegisterMenuItem("&Transform", "&Horizontal Flip", "HorizontalFlip", Keys.None, this);
             registry.RegisterMenuItem("&Transform", "&Vertical Flip", "VerticalFlip", Keys.None, this);
             registry.RegisterMenuItem("&Transform", "Rotate 90 degree &clockwise", "Rotate90Degree",
-                Keys.Control | Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space, this);
+                Keys.Control | Keys.Right, this);
             registry.RegisterMenuItem("&Transform", "Rotate 90 degree coun&ter-clockwise", "Rotate90DegreeCounter",
-                Keys.Control | Keys.LButton | Keys.MButton | Keys.Space, this);
+                Keys.Control | Keys.Left, this);
             registry.RegisterMenuItem("&Transform", "Rotate &Arbitary...", "RotateArbitary", Keys.None, this);
             registry.RegisterMenuItem("&Transform", "&Resize...", "Resize", Keys.Control | Keys.H, this);
             registry.RegisterMenuItem("&Transform", "&Scissor...", "HYScissor", Keys.None, this);
