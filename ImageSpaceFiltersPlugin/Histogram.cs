@@ -11,7 +11,7 @@ namespace ImageSpaceFiltersPlugin
         protected int[] dataG = new int[256];
         protected int[] dataB = new int[256];
 
-        protected int[] mapR = new int[2256];
+        protected int[] mapR = new int[256];
         protected int[] mapG = new int[256];
         protected int[] mapB = new int[256];
 
