@@ -96,10 +96,10 @@ namespace ImageProcessPlugins
             {
                 Bitmap bmp = new Bitmap(form.NewWidth, form.NewHeight);
 
-                Graphics cut = Graphics.FromImage(bmp);
+                Graphics g = Graphics.FromImage(bmp);
                 // Drawing into NewWidth × NewHeight scales the whole old image to the new size.
-                cut.DrawImage(doc.GetBitmap(), 0, 0, form.NewWidth, form.NewHeight);
-                cut.Dispose();
+                g.DrawImage(doc.GetBitmap(), 0, 0, form.NewWidth, form.NewHeight);
+                g.Dispose();
                 doc.SetBitmap(bmp);
 
                 app.ImageView.ViewMode = ViewMode.OriginalSize;
